@@ -120,12 +120,11 @@ internal sealed class InstallerForm : Form
         // Needed for the catalog subfolder; it does nothing when the folder already exists.
         Directory.CreateDirectory(Path.GetDirectoryName(destination));
         using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
-        using (FileStream output = File.Create(destination))
         {
             // A missing resource aborts the whole install through the catch in InstallClick, which
-            // reports it and re-enables the button for another try.
+            // reports it and re-enables the button for another try; the file in place stays as it was.
             if (stream == null) throw new InvalidOperationException("Installer payload is missing: " + resource);
-            stream.CopyTo(output);
+            using (FileStream output = File.Create(destination)) stream.CopyTo(output);
         }
     }
 

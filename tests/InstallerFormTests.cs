@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -88,6 +89,19 @@ public sealed class InstallerFormTests : IDisposable
             Assert.Equal("Installation failed.", status.Text);
             Assert.True(form.Controls.OfType<Button>().Single().Enabled);
         }
+    }
+
+    [Fact]
+    public void AMissingPayloadLeavesTheInstalledFileAsItWas()
+    {
+        string installed = Path.Combine(home, "Scythe.exe");
+        File.WriteAllText(installed, "installed");
+        MethodInfo extract = typeof(InstallerForm).GetMethod("Extract", BindingFlags.NonPublic | BindingFlags.Static);
+
+        Exception error = Assert.Throws<TargetInvocationException>(() => extract.Invoke(null, new object[] { "Scythe.Missing", installed }));
+
+        Assert.IsType<InvalidOperationException>(error.InnerException);
+        Assert.Equal("installed", File.ReadAllText(installed));
     }
 
     private static CheckBox[] Options(Form form)
