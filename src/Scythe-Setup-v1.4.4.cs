@@ -72,7 +72,9 @@ internal sealed class InstallerForm : Form
             Extract("Scythe.HoverSound", Path.Combine(appDir, "hover.wav"));
             Extract("Scythe.ClickSound", Path.Combine(appDir, "click.wav"));
             Extract("Scythe.StartupSound", Path.Combine(appDir, "startup.wav"));
-            Extract("Scythe.WhooshSound", Path.Combine(appDir, "whoosh.wav")); Extract("Scythe.UtillaDll", Path.Combine(appDir, "catalog", "Utilla.dll")); Extract("Scythe.UtillaImage", Path.Combine(appDir, "catalog", "Utilla.png"));
+            Extract("Scythe.WhooshSound", Path.Combine(appDir, "whoosh.wav"));
+            Extract("Scythe.UtillaDll", Path.Combine(appDir, "catalog", "Utilla.dll"));
+            Extract("Scythe.UtillaImage", Path.Combine(appDir, "catalog", "Utilla.png"));
 
             string desktopShortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Scythe.lnk");
             string startDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "Scythe");
